@@ -1,0 +1,255 @@
+namespace VisionLight
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// TCP variant of the EN04 driver. Each frame is 0x01, opcode, data length, register address,
+    /// data, 0x04, and every write waits for a reply that is checked for NAK.
+    /// </summary>
+    internal class Light_LVS_EN04_Socket : LightBase_Socket
+    {
+        public const byte CMD_START_CODE = 0x01;
+
+        public const byte CMD_END_CODE = 0x04;
+
+        public const byte CMD_OP_CODE_WRITE = 0x00;
+
+        public const byte LENGTH_DATA_MSG = 0x01;
+
+        public const byte ADDR_SET_LIGHT_ONOFF = 52;
+
+        public const byte ADDR_CHANNEL_SELECT = 32;
+
+        public const byte ADDR_STEP_VALUE = 40;
+
+        public const byte LENGTH_LIGHT_ONOFF_REQUEST_MSG = 6;
+
+        public const byte LENGTH_SET_CHANNEL_REQUEST_MSG = 6;
+
+        public const byte LENGTH_SET_LEVEL_REQUEST_MSG = 6;
+
+        public Light_LVS_EN04_Socket(string deviceId) : base(deviceId)
+        {
+        }
+
+        /// <summary>
+        /// The level is written to whichever channel the controller has selected. The channel must
+        /// therefore be selected first, and both steps stay under one lock so another caller cannot
+        /// switch the channel in between.
+        /// </summary>
+        protected override eLightResult SetLevelImpl(int level, int channel)
+        {
+            lock (this.LockThis)
+            {
+                if (this.ChannelSelect(channel) == 0)
+                {
+                    if (this.SendData_SetLevel(level) == 0)
+                    {
+                        return eLightResult.OK;
+                    }
+                    else
+                    {
+                        return eLightResult.NG;
+                    }
+                }
+                else
+                {
+                    return eLightResult.NG;
+                }
+            }
+        }
+
+        private int ChannelSelect(int channel)
+        {
+            try
+            {
+                var msg = CreateChannelSelectReqMsg(channel);
+                this.SocketConn.SendAndRecieve(msg, out byte[] reponse);
+
+                if (this.IsRecevieDataACK(reponse))
+                {
+                    return 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                LOG.FuncE(ex.Message, "ChannelSelect");
+            }
+            return -1000000;
+        }
+
+        private byte[] CreateChannelSelectReqMsg(int channel)
+        {
+            var msg = new byte[LENGTH_SET_CHANNEL_REQUEST_MSG];
+            {
+                msg[0] = CMD_START_CODE;
+                msg[1] = CMD_OP_CODE_WRITE;
+                msg[2] = LENGTH_DATA_MSG;
+                msg[3] = ADDR_CHANNEL_SELECT;
+                // The cast keeps only the low 8 bits of the channel.
+                msg[4] = (byte)channel;
+                msg[5] = CMD_END_CODE;
+            }
+            return msg;
+        }
+
+        private int SendData_SetLevel(int level)
+        {
+            try
+            {
+                var msg = CreateSetLevelReqMsg(level);
+                this.SocketConn.SendAndRecieve(msg, out byte[] response);
+
+                if (this.IsRecevieDataACK(response))
+                {
+                    return 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                LOG.FuncE(ex.Message, "SendData_SetLevel");
+            }
+            return -1000000;
+        }
+
+        private byte[] CreateSetLevelReqMsg(int level)
+        {
+            var msg = new byte[LENGTH_SET_LEVEL_REQUEST_MSG];
+            {
+                msg[0] = CMD_START_CODE;
+                msg[1] = CMD_OP_CODE_WRITE;
+                msg[2] = LENGTH_DATA_MSG;
+                msg[3] = ADDR_STEP_VALUE;
+                // The cast keeps only the low 8 bits, so level 256 is sent as 0.
+                msg[4] = (byte)level;
+                msg[5] = CMD_END_CODE;
+            }
+            return msg;
+        }
+
+        /// <summary>
+        /// On and off call the same toggle, so the resulting state depends on LastChOnOffs and not
+        /// on which method was called.
+        /// </summary>
+        protected override eLightResult SetOffImpl(int channel)
+        {
+            lock (this.LockThis)
+            {
+                if (this.SendData_SetOnOff(channel) == 0)
+                {
+                    return eLightResult.OK;
+                }
+                else
+                {
+                    return eLightResult.NG;
+                }
+            }
+        }
+
+        protected override eLightResult SetOnImpl(int channel)
+        {
+            lock (this.LockThis)
+            {
+                if (this.SendData_SetOnOff(channel) == 0)
+                {
+                    return eLightResult.OK;
+                }
+                else
+                {
+                    return eLightResult.NG;
+                }
+            }
+        }
+
+        /// <summary>
+        /// One frame carries the on/off state of all four channels as a bitmask, so the other
+        /// channels' states must be resent as well.
+        /// </summary>
+        private int SendData_SetOnOff(int channel)
+        {
+            try
+            {
+                var data = ConvertChOnOffs(channel, this.LastChOnOffs);
+                var msg = CreateSetOnOffReqMsg(data);
+                this.SocketConn.SendAndRecieve(msg, out byte[] reponse);
+
+                if (this.IsRecevieDataACK(reponse))
+                {
+                    return 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                LOG.FuncE(ex.Message, "SendData_SetOnOff");
+            }
+            return -1000000;
+        }
+
+        /// <summary>
+        /// Flips the stored state of one channel, then packs channels 3 down to 0 into a bitmask
+        /// with channel 3 as the high bit. Example: channels 0 and 2 on gives "0101", which is 5. A
+        /// channel missing from the dictionary adds no bit, so the remaining bits shift down. The
+        /// stored state is flipped even if sending later fails.
+        /// </summary>
+        private static byte ConvertChOnOffs(int channel, Dictionary<int, bool> lastChOnOffs)
+        {
+            string bitStr = "";
+            for (int i = 3; i >= 0; i--)
+            {
+                if (i == channel)
+                    lastChOnOffs[i] = !lastChOnOffs[i];
+
+                if (lastChOnOffs.ContainsKey(i))
+                {
+                    if (lastChOnOffs[i].Equals(true))
+                        bitStr += "1";
+                    else
+                        bitStr += "0";
+                }
+            }
+
+            return Convert.ToByte(Convert.ToInt32(bitStr, 2));
+        }
+
+        private static byte[] CreateSetOnOffReqMsg(byte data)
+        {
+            var msg = new byte[LENGTH_LIGHT_ONOFF_REQUEST_MSG];
+            {
+                msg[0] = CMD_START_CODE;
+                msg[1] = CMD_OP_CODE_WRITE;
+                msg[2] = LENGTH_DATA_MSG;
+                msg[3] = ADDR_SET_LIGHT_ONOFF;
+                msg[4] = data;
+                msg[5] = CMD_END_CODE;
+            }
+            return msg;
+        }
+
+        /// <summary>
+        /// Anything other than a null reply, an empty reply, or a first byte of NAK (0x15) counts
+        /// as acknowledged.
+        /// </summary>
+        private bool IsRecevieDataACK(byte[] receiveData)
+        {
+            if (receiveData == null)
+            {
+                LOG.FuncE("ReceiveData is null.", "IsRecevieDataACK");
+                return false;
+            }
+
+            if (receiveData.Length == 0)
+            {
+                LOG.FuncE("ReceiveData Length Zero.", "IsRecevieDataACK");
+                return false;
+            }
+
+            if (receiveData[0] == 0x15)
+            {
+                LOG.FuncE("ReceiveData NAK Error.", "IsRecevieDataACK");
+                return false;
+            }
+            return true;
+        }
+    }
+}
