@@ -80,7 +80,7 @@ namespace VisionLight
 
                 foreach (var device in devices)
                 {
-                    if (device.Type == DeviceType.Lighting)
+                    if (device.Type == DeviceType.Light)
                     {
                         if (_lightConfigs.ContainsKey(device.DeviceId) == false)
                             _lightConfigs.Add(device.DeviceId, VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(device.DeviceId) as LightConfig);

@@ -1,4 +1,3 @@
-using Hermes.Functional;
 using System;
 using System.Linq;
 using System.Reflection;
