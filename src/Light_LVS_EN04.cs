@@ -177,15 +177,15 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// Flips the stored state of one channel, then packs channels 3 down to 0 with channel 3 as
-        /// the high bit. Example: channels 1 and 3 on gives "1010", which is 10. A channel missing
+        /// Flips the stored state of one channel, then packs channels 4 down to 1 with channel 4 as
+        /// the high bit. Example: channels 1 and 3 on gives "0101", which is 5. A channel missing
         /// from the dictionary adds no bit. The stored state is flipped before the write, even if
         /// the write later fails.
         /// </summary>
         private static byte ConvertChOnOffs(int channel, Dictionary<int, bool> lastChOnOffs)
         {
             string bitStr = "";
-            for (int i = 3; i >= 0; i--)
+            for (int i = 4; i >= 1; i--)
             {
                 if (i == channel)
                     lastChOnOffs[i] = !lastChOnOffs[i];

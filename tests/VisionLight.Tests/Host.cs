@@ -123,7 +123,19 @@ namespace VisionLight.Tests
             }
         }
 
-        public string TakeText(int count) => System.Text.Encoding.ASCII.GetString(Take(count));
+        public string TakeText(int count) => System.Text.Encoding.Latin1.GetString(Take(count));
+
+        /// <summary>
+        /// Marks all that arrived, after a short wait for any still on the way, as taken.
+        /// </summary>
+        public void Skip()
+        {
+            Thread.Sleep(300);
+            lock (_received)
+            {
+                _taken = _received.Count;
+            }
+        }
 
         /// <summary>
         /// Bytes not taken yet, after a short wait for any still on the way.
