@@ -64,6 +64,7 @@ namespace VisionLight.Tests
     internal class Peer : IDisposable
     {
         private readonly List<byte> _received = new List<byte>();
+        private readonly ManualResetEventSlim _closed = new ManualResetEventSlim();
         private int _taken;
         private Stream _stream;
 
@@ -102,7 +103,13 @@ namespace VisionLight.Tests
             {
                 // The line was closed.
             }
+            _closed.Set();
         }
+
+        /// <summary>
+        /// Whether the other end closed the line, waiting up to two seconds for it.
+        /// </summary>
+        public bool Closed() => _closed.Wait(2000);
 
         /// <summary>
         /// The next count bytes that arrived, waiting up to two seconds for them.
