@@ -45,7 +45,7 @@ namespace Aurora
     /// </summary>
     public class DeviceManager : IDeviceRegistry, IDeviceEntry
     {
-        public const string EVENT_DEVICE_ACTIVATED = "AURORA_SYS_DEVICE_ACTIVATED";
+        private const string EVENT_DEVICE_ACTIVATED = "AURORA_SYS_DEVICE_ACTIVATED";
 
         private readonly EventObservable _EventObservable;
         private readonly Dictionary<string, Device> _devices = new Dictionary<string, Device>();

@@ -44,6 +44,21 @@ namespace VisionLight.Tests
 
         public string ConfigPath(eLightId id) => Path.Combine(DataPath, "_config_device", id + ".json");
 
+        /// <summary>
+        /// Activates Light1, then sends SetLevel, SetOff and SetOn on one channel: each is OK, and
+        /// the peer receives exactly the frames given.
+        /// </summary>
+        public void AssertLevelOffOnFrames(Peer peer, int level, int ch, string frames)
+        {
+            Assert.Equal(0, Devices.Activate("Light1"));
+            peer.Skip();
+            Assert.Equal(eLightResult.OK, Light().SetLevel(level, ch));
+            Assert.Equal(eLightResult.OK, Light().SetOff(ch));
+            Assert.Equal(eLightResult.OK, Light().SetOn(ch));
+            Assert.Equal(frames, peer.TakeText(frames.Length));
+            Assert.Equal(0, peer.Untaken());
+        }
+
         public static string Serial(string model, int channels = 4, string more = "")
         {
             return $"{{\"LightModel\":\"{model}\",\"Channels\":{{\"Min\":1,\"Max\":{channels}}},"

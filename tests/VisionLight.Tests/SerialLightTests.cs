@@ -49,16 +49,7 @@ namespace VisionLight.Tests
         {
             using var peer = AckingPeer();
             var host = new Host(false, Host.Serial(model, channels: ch));
-            Assert.Equal(0, host.Devices.Activate("Light1"));
-            peer.Skip();
-            LightBase light = host.Light();
-
-            Assert.Equal(eLightResult.OK, light.SetLevel(level, ch));
-            Assert.Equal(eLightResult.OK, light.SetOff(ch));
-            Assert.Equal(eLightResult.OK, light.SetOn(ch));
-
-            Assert.Equal(frames, peer.TakeText(frames.Length));
-            Assert.Equal(0, peer.Untaken());
+            host.AssertLevelOffOnFrames(peer, level, ch, frames);
         }
 
         [Fact]

@@ -30,15 +30,7 @@ namespace VisionLight.Tests
         {
             using var peer = FramePeer();
             var host = new Host(false, Host.Socket(model, peer.Port, channels));
-            Assert.Equal(0, host.Devices.Activate("Light1"));
-            peer.Skip();
-            LightBase light = host.Light();
-
-            Assert.Equal(eLightResult.OK, light.SetLevel(level, ch));
-            Assert.Equal(eLightResult.OK, light.SetOff(ch));
-            Assert.Equal(eLightResult.OK, light.SetOn(ch));
-            Assert.Equal(frames, peer.TakeText(frames.Length));
-
+            host.AssertLevelOffOnFrames(peer, level, ch, frames);
             Assert.Equal(0, host.Devices.Deactivate("Light1"));
             Assert.True(peer.Closed());
         }
