@@ -152,11 +152,7 @@ namespace VisionLight.Tests
         /// </summary>
         public void Skip()
         {
-            Thread.Sleep(300);
-            lock (_received)
-            {
-                _taken = _received.Count;
-            }
+            Take(Untaken());
         }
 
         /// <summary>

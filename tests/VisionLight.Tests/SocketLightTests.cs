@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 using VisionCommon;
@@ -13,7 +14,9 @@ namespace VisionLight.Tests
         /// <summary>
         /// Answers each frame that ends in 0x04 with reply.
         /// </summary>
-        private static TcpPeer FramePeer(byte reply = ACK) => new TcpPeer(pending => pending[^1] == 0x04 ? new[] { reply } : null);
+        private static Func<byte[], byte[]> FrameReply(byte reply) => pending => pending[^1] == 0x04 ? new[] { reply } : null;
+
+        private static TcpPeer FramePeer() => new TcpPeer(FrameReply(ACK));
 
         /// <summary>
         /// After activation each model gets SetLevel, SetOff and SetOn on one channel, then is
@@ -57,7 +60,7 @@ namespace VisionLight.Tests
             LightBase light = host.Light();
             Assert.Equal(eLightResult.OK, light.SetLevel(50, 1));
 
-            peer.Reply = nak ? pending => pending[^1] == 0x04 ? new[] { NAK } : null : null;
+            peer.Reply = nak ? FrameReply(NAK) : null;
 
             Assert.Equal(eLightResult.NG, light.SetLevel(60, 1));
             Assert.Equal(50, light.GetLevel(1));
