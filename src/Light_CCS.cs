@@ -75,9 +75,8 @@ namespace VisionLight
             // DimRange.
             int level = LightConfig.Channels.Max;
 
-            // The channel is used as a list index; when it falls outside the stored levels, the
-            // fallback is used.
-            if( LastChLevels.Count > channel)
+            // The channel's cached level is used; a channel without one takes the fallback.
+            if( LastChLevels.ContainsKey(channel))
             {
                 level = LastChLevels[channel];
             }

@@ -28,7 +28,7 @@ namespace VisionLight.Tests
         [InlineData("LVS_ES08_SOCKET", 1, 200, 1, "\u0001\u0000\u0001\u003C\u0001\u0004\u0001\u0000\u0001\u0020\u0001\u0004\u0001\u0000\u0002\u0028\u00C8\u0000\u0004"
             + "\u0001\u0000\u0001\u003C\u0001\u0004\u0001\u0000\u0001\u0020\u0001\u0004\u0001\u0000\u0002\u0028\u0000\u0000\u0004"
             + "\u0001\u0000\u0001\u003C\u0001\u0004\u0001\u0000\u0001\u0020\u0001\u0004\u0001\u0000\u0002\u0028\u00C8\u0000\u0004")]
-        [InlineData("CCS", 2, 128, 1, "1,128\r\n1,0\r\n1,128\r\n")]
+        [InlineData("CCS", 2, 128, 2, "2,128\r\n2,0\r\n2,128\r\n")]
         public void EachModelSendsItsFramesToTheListenerAndClosesOnDeactivation(string model, int channels, int level, int ch, string frames)
         {
             using var peer = FramePeer();
