@@ -80,6 +80,22 @@ namespace VisionLight
         }
 
         /// <summary>
+        /// Stores a confirmed value. The "all channels" selector -1 stores it for every cached
+        /// channel as well, so the per-channel caches follow an all-channels call.
+        /// </summary>
+        private static void SetLastChValue<T>(Dictionary<int, T> lastChValues, int channel, T value)
+        {
+            lastChValues[channel] = value;
+            if (channel == -1)
+            {
+                foreach (var ch in new List<int>(lastChValues.Keys))
+                {
+                    lastChValues[ch] = value;
+                }
+            }
+        }
+
+        /// <summary>
         /// A channel with no cached entry counts as off.
         /// </summary>
         protected bool IsLastChOn(int channel)
@@ -123,15 +139,16 @@ namespace VisionLight
             }
             if (ret == eLightResult.OK)
             {
-                LastChOnOffs[channel] = true;
+                SetLastChValue(LastChOnOffs, channel, true);
             }
             return ret;
         }
 
         public void SetOnAll()
         {
+            var min = this.LightConfig.Channels.Min;
             var max = this.LightConfig.Channels.Max;
-            for (int ch = 1; ch <= max; ch++)
+            for (int ch = min; ch <= max; ch++)
             {
                 SetOn(ch, false);
             }
@@ -143,8 +160,9 @@ namespace VisionLight
         /// </summary>
         internal void SetOnAllInternal()
         {
+            var min = this.LightConfig.Channels.Min;
             var max = this.LightConfig.Channels.Max;
-            for (int ch = 1; ch <= max; ch++)
+            for (int ch = min; ch <= max; ch++)
             {
                 SetOn(ch, true);
             }
@@ -177,7 +195,7 @@ namespace VisionLight
             }
             if (ret == eLightResult.OK)
             {
-                LastChOnOffs[channel] = false;
+                SetLastChValue(LastChOnOffs, channel, false);
             }
             return ret;
         }
@@ -264,7 +282,7 @@ namespace VisionLight
             }
             if (ret == eLightResult.OK)
             {
-                LastChLevels[channel] = level;
+                SetLastChValue(LastChLevels, channel, level);
             }
             return ret;
         }

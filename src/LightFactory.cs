@@ -48,11 +48,20 @@ namespace VisionLight
                     // creates no duplicates.
                     if (!((IDeviceEntry)VisionEnv.AuroraEnv.DeviceManager).IsRegisteredDevice(deviceId))
                     {
-                        // 3-2. 각 Device Id에 매치되는 Light Model 이름으로 Light Device를 가져온다.
-                        LightBase lightDev = Create(deviceId, callingAssembly);
+                        // A light that cannot be created or registered is logged and skipped, so
+                        // the lights after it are still registered.
+                        try
+                        {
+                            // 3-2. 각 Device Id에 매치되는 Light Model 이름으로 Light Device를 가져온다.
+                            LightBase lightDev = Create(deviceId, callingAssembly);
 
-                        // 3-3. Device Id와 Create된 Light Device 인스턴스의 Serial, Socket 여부를 판단하여 connection Config를 가져와서 Register
-                        registry.Register(deviceId, () => lightDev, LightConfig.GetDefaultConfig(lightDev.LightConnType), null, false);
+                            // 3-3. Device Id와 Create된 Light Device 인스턴스의 Serial, Socket 여부를 판단하여 connection Config를 가져와서 Register
+                            registry.Register(deviceId, () => lightDev, LightConfig.GetDefaultConfig(lightDev.LightConnType), null, false);
+                        }
+                        catch (Exception ex)
+                        {
+                            _Logger.FuncE(deviceId + " : " + ex.Message);
+                        }
                     }
                 }
 

@@ -93,24 +93,27 @@ namespace VisionLight
         {
             List<LightConfigInfo> lightConfigInfos = new List<LightConfigInfo>();
 
-            foreach (var lightConfig in _lightConfigs)
+            lock (_LightConfigLock)
             {
-                if (lightConfig.Value == null)
+                foreach (var lightConfig in _lightConfigs)
                 {
-                    continue;
-                }
-
-                foreach (var chConfig in lightConfig.Value.ChannelConfigs)
-                {
-                    if (chConfig.CamId == camId)
+                    if (lightConfig.Value == null)
                     {
-                        LightConfigInfo lightConfigInfo = new LightConfigInfo();
-                        // The device id must parse as an eLightId; Enum.Parse throws otherwise.
-                        lightConfigInfo.LightId = (eLightId)Enum.Parse(typeof(eLightId), lightConfig.Key);
-                        lightConfigInfo.DimRange = (Range<int>)(lightConfig.Value.DimRange.Min, lightConfig.Value.DimRange.Max);
-                        lightConfigInfo.ChConfig = chConfig.Clone();
+                        continue;
+                    }
 
-                        lightConfigInfos.Add(lightConfigInfo);
+                    foreach (var chConfig in lightConfig.Value.ChannelConfigs)
+                    {
+                        if (chConfig.CamId == camId)
+                        {
+                            LightConfigInfo lightConfigInfo = new LightConfigInfo();
+                            // The device id must parse as an eLightId; Enum.Parse throws otherwise.
+                            lightConfigInfo.LightId = (eLightId)Enum.Parse(typeof(eLightId), lightConfig.Key);
+                            lightConfigInfo.DimRange = (Range<int>)(lightConfig.Value.DimRange.Min, lightConfig.Value.DimRange.Max);
+                            lightConfigInfo.ChConfig = chConfig.Clone();
+
+                            lightConfigInfos.Add(lightConfigInfo);
+                        }
                     }
                 }
             }
@@ -123,16 +126,19 @@ namespace VisionLight
         /// </summary>
         public LightConfigInfo GetLightConfigInfo(eLightId LightId, int Ch)
         {
-            foreach (var chConfig in _lightConfigs[LightId.ToString()].ChannelConfigs)
+            lock (_LightConfigLock)
             {
-                if (chConfig.Ch == Ch)
+                foreach (var chConfig in _lightConfigs[LightId.ToString()].ChannelConfigs)
                 {
-                    LightConfigInfo lightConfigInfo = new LightConfigInfo();
-                    lightConfigInfo.LightId = LightId;
-                    lightConfigInfo.DimRange = (Range<int>)(_lightConfigs[LightId.ToString()].DimRange.Min, _lightConfigs[LightId.ToString()].DimRange.Max);
-                    lightConfigInfo.ChConfig = chConfig.Clone();
+                    if (chConfig.Ch == Ch)
+                    {
+                        LightConfigInfo lightConfigInfo = new LightConfigInfo();
+                        lightConfigInfo.LightId = LightId;
+                        lightConfigInfo.DimRange = (Range<int>)(_lightConfigs[LightId.ToString()].DimRange.Min, _lightConfigs[LightId.ToString()].DimRange.Max);
+                        lightConfigInfo.ChConfig = chConfig.Clone();
 
-                    return lightConfigInfo;
+                        return lightConfigInfo;
+                    }
                 }
             }
 
@@ -143,15 +149,18 @@ namespace VisionLight
         {
             List<string> lightIds = new List<string>();
 
-            foreach (var lightConfig in _lightConfigs)
+            lock (_LightConfigLock)
             {
-                lightIds.Add(lightConfig.Key);
+                foreach (var lightConfig in _lightConfigs)
+                {
+                    lightIds.Add(lightConfig.Key);
+                }
             }
             return lightIds;
         }
 
         /// <summary>
-        /// Exceptions are logged and the result stays OK, so a missing device reads as success.
+        /// Exceptions are logged and answer NG, so a missing device reads as a failure.
         /// </summary>
         public eLightResult SetOn(string lightId, int channel)
         {
@@ -166,6 +175,7 @@ namespace VisionLight
             catch (Exception ex)
             {
                 _VisionLog.FuncE(ex.Message);
+                ret = eLightResult.NG;
             }
             return ret;
         }
@@ -183,6 +193,7 @@ namespace VisionLight
             catch (Exception ex)
             {
                 _VisionLog.FuncE(ex.Message);
+                ret = eLightResult.NG;
             }
             return ret;
         }
@@ -202,17 +213,19 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// The result of each channel is ignored; NG is returned only when a call throws.
+        /// Every channel is set in turn; NG is returned when a channel answers NG or a call throws.
         /// </summary>
         public eLightResult SetLevels(List<LightParam> lightParams)
         {
             try
             {
+                eLightResult ret = eLightResult.OK;
                 foreach (var lightParam in lightParams)
                 {
-                    SetLevel(lightParam.LightId.ToString(), lightParam.Level, lightParam.Ch);
+                    if (SetLevel(lightParam.LightId.ToString(), lightParam.Level, lightParam.Ch) == eLightResult.NG)
+                        ret = eLightResult.NG;
                 }
-                return eLightResult.OK;
+                return ret;
             }
             catch
             {
@@ -234,24 +247,27 @@ namespace VisionLight
         {
             List<LightParam> lightParams = new List<LightParam>();
 
-            foreach (var lightConfig in _lightConfigs)
+            lock (_LightConfigLock)
             {
-                if (lightConfig.Value == null)
+                foreach (var lightConfig in _lightConfigs)
                 {
-                    continue;
-                }
-
-                foreach (var chConfig in lightConfig.Value.ChannelConfigs)
-                {
-                    if (chConfig.CamId == camId)
+                    if (lightConfig.Value == null)
                     {
-                        LightParam lightParam = new LightParam();
-                        lightParam.LightId = (eLightId)Enum.Parse(typeof(eLightId), lightConfig.Key);
-                        lightParam.Ch = chConfig.Ch;
-                        lightParam.Level = chConfig.Level;
-                        lightParam.OnOff = chConfig.OnOff;
+                        continue;
+                    }
 
-                        lightParams.Add(lightParam);
+                    foreach (var chConfig in lightConfig.Value.ChannelConfigs)
+                    {
+                        if (chConfig.CamId == camId)
+                        {
+                            LightParam lightParam = new LightParam();
+                            lightParam.LightId = (eLightId)Enum.Parse(typeof(eLightId), lightConfig.Key);
+                            lightParam.Ch = chConfig.Ch;
+                            lightParam.Level = chConfig.Level;
+                            lightParam.OnOff = chConfig.OnOff;
+
+                            lightParams.Add(lightParam);
+                        }
                     }
                 }
             }
@@ -265,22 +281,25 @@ namespace VisionLight
         /// </summary>
         public void SaveLightConfigInfo(List<LightConfigInfo> lightconfigInfos)
         {
-            foreach (var lightConfig in _lightConfigs.Keys)
+            lock (_LightConfigLock)
             {
-                foreach (var changedLight in lightconfigInfos)
+                foreach (var lightConfig in _lightConfigs.Keys)
                 {
-                    if (lightConfig == changedLight.LightId.ToString())
+                    foreach (var changedLight in lightconfigInfos)
                     {
-                        foreach (var chConfig in _lightConfigs[lightConfig].ChannelConfigs)
+                        if (lightConfig == changedLight.LightId.ToString())
                         {
-                            if (chConfig.Ch == changedLight.ChConfig.Ch)
+                            foreach (var chConfig in _lightConfigs[lightConfig].ChannelConfigs)
                             {
-                                chConfig.Level = changedLight.ChConfig.Level;
+                                if (chConfig.Ch == changedLight.ChConfig.Ch)
+                                {
+                                    chConfig.Level = changedLight.ChConfig.Level;
+                                }
                             }
                         }
                     }
+                    VisionEnv.AuroraEnv.DeviceManager.SaveDeviceConfig(lightConfig);
                 }
-                VisionEnv.AuroraEnv.DeviceManager.SaveDeviceConfig(lightConfig);
             }
             SetLightConfig();
         }

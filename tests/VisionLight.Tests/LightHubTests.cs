@@ -72,13 +72,15 @@ namespace VisionLight.Tests
         }
 
         [Fact]
-        public void AnUnknownIdAnswersAsTheHubsCommentsSay()
+        public void AnUnknownIdOrARefusedLevelAnswersNg()
         {
             TwoLights();
             LightHub hub = LightHub.Instance;
 
-            Assert.Equal(eLightResult.OK, hub.SetOn("Light8", 1));
+            Assert.Equal(eLightResult.NG, hub.SetOn("Light8", 1));
+            Assert.Equal(eLightResult.NG, hub.SetOff("Light8", 1));
             Assert.False(hub.GetOnOff("Light8", 1));
+            Assert.Equal(eLightResult.NG, hub.SetLevels(new List<LightParam> { new LightParam { LightId = eLightId.Light1, Ch = 1, Level = 300 } }));
             Assert.Throws<System.NullReferenceException>(() => hub.SetLevel("Light8", 1, 1));
             Assert.Equal(eLightResult.NG, hub.SetLevels(new List<LightParam> { new LightParam { LightId = eLightId.Light8, Ch = 1 } }));
             Assert.Throws<KeyNotFoundException>(() => hub.GetLightConfigInfo(eLightId.Light8, 1));
