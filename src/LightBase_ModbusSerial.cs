@@ -62,8 +62,9 @@ namespace VisionLight
         {
             ClearLastChParams();
 
-            // This checks the equipment-wide simulation mode, not this instance's IsSimul flag.
-            if (EquipAdapter.Instance.EquipMode.IsSimulMode())
+            // Like activation, this checks the instance flag, so a connection opened by a
+            // non-simulated light is disconnected.
+            if (this.IsSimul)
             {
                 return (int)eLightResult.OK;
             }
@@ -100,7 +101,7 @@ namespace VisionLight
         public int GetLevel(int channel)
         {
             if (IsConnected() == false)
-                return 0;
+                return -1;
 
             return base.GetLevel(channel);
         }

@@ -60,7 +60,9 @@ namespace VisionLight
             // Channel state is cleared first, so it is reset even when closing fails.
             ClearLastChParams();
 
-            if (EquipAdapter.Instance.EquipMode.IsSimulMode())
+            // Like activation, this checks the instance flag, so a port opened by a non-simulated
+            // light is closed.
+            if (this.IsSimul)
             {
                 return (int)eLightResult.OK;
             }
@@ -97,7 +99,7 @@ namespace VisionLight
         public int GetLevel(int channel)
         {
             if (IsConnected() == false)
-                return 0;
+                return -1;
 
             return base.GetLevel(channel);
         }

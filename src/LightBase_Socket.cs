@@ -54,9 +54,9 @@ namespace VisionLight
         {
             ClearLastChParams();
 
-            // Deactivation checks global simulation mode, while activation checks the instance
-            // flag; the two can differ.
-            if (EquipAdapter.Instance.EquipMode.IsSimulMode())
+            // Like activation, this checks the instance flag, so a socket opened by a non-simulated
+            // light is closed.
+            if (this.IsSimul)
             {
                 return (int)eLightResult.OK;
             }
@@ -93,7 +93,7 @@ namespace VisionLight
         public int GetLevel(int channel)
         {
             if (IsConnected() == false)
-                return 0;
+                return -1;
 
             return base.GetLevel(channel);
         }
