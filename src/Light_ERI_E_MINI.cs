@@ -29,8 +29,7 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// Returns 0 on success and -1000000 if the write throws. The return value of Write is not
-        /// checked here.
+        /// Returns 0 on success and -1000000 if the write fails or throws.
         /// </summary>
         private int SendData_SetLevel(int level, int channel)
         {
@@ -39,7 +38,8 @@ namespace VisionLight
                 // Example: level 128 on channel 1 sends "setbrightness 0 128\r".
                 var sendData = $"setbrightness {channel - 1:D} {level:D}\r";
                 var sendByte = Encoding.UTF8.GetBytes(sendData);
-                this.SerialConn.Write(sendByte, sendByte.Length);
+                if (!this.SerialConn.Write(sendByte, sendByte.Length))
+                    return -1000000;
 
                 return 0;
             }
@@ -87,7 +87,8 @@ namespace VisionLight
                 // Example: channel 2 on sends "seton 1 1\r", and off sends "seton 1 0\r".
                 var sendData = $"seton {channel - 1:D} {(on ? 1 : 0):G}\r";
                 var sendByte = Encoding.UTF8.GetBytes(sendData);
-                this.SerialConn.Write(sendByte, sendByte.Length);
+                if (!this.SerialConn.Write(sendByte, sendByte.Length))
+                    return -1000000;
 
                 return 0;
             }

@@ -129,14 +129,13 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// On and off call the same toggle, so the resulting state depends on LastChOnOffs and not
-        /// on which method was called.
+        /// On and off send the same mask frame, with the requested state for the channel.
         /// </summary>
         protected override eLightResult SetOffImpl(int channel)
         {
             lock (this.LockThis)
             {
-                if (this.SendData_SetOnOff(channel) == 0)
+                if (this.SendData_SetOnOff(channel, false) == 0)
                 {
                     return eLightResult.OK;
                 }
@@ -151,7 +150,7 @@ namespace VisionLight
         {
             lock (this.LockThis)
             {
-                if (this.SendData_SetOnOff(channel) == 0)
+                if (this.SendData_SetOnOff(channel, true) == 0)
                 {
                     return eLightResult.OK;
                 }
@@ -166,11 +165,11 @@ namespace VisionLight
         /// One frame carries the on/off state of all four channels as a bitmask, so the other
         /// channels' states must be resent as well.
         /// </summary>
-        private int SendData_SetOnOff(int channel)
+        private int SendData_SetOnOff(int channel, bool isOn)
         {
             try
             {
-                var data = ConvertChOnOffs(channel, this.LastChOnOffs);
+                var data = ConvertChOnOffs(channel, isOn, this.LastChOnOffs);
                 var msg = CreateSetOnOffReqMsg(data);
                 this.SocketConn.SendAndRecieve(msg, out byte[] reponse);
 
@@ -187,22 +186,20 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// Flips the stored state of one channel, then packs channels 4 down to 1 into a bitmask
-        /// with channel 4 as the high bit. Example: channels 1 and 3 on gives "0101", which is 5. A
-        /// channel missing from the dictionary adds no bit, so the remaining bits shift down. The
-        /// stored state is flipped even if sending later fails.
+        /// Packs channels 4 down to 1 into a bitmask with channel 4 as the high bit, the requested
+        /// channel (every channel for -1) taking isOn and the others their stored state. Example:
+        /// channels 1 and 3 on gives "0101", which is 5. A channel missing from the dictionary adds
+        /// no bit, so the remaining bits shift down. The stored state is left to the caller, which
+        /// updates it only after an acknowledged send.
         /// </summary>
-        private static byte ConvertChOnOffs(int channel, Dictionary<int, bool> lastChOnOffs)
+        private static byte ConvertChOnOffs(int channel, bool isOn, Dictionary<int, bool> lastChOnOffs)
         {
             string bitStr = "";
             for (int i = 4; i >= 1; i--)
             {
-                if (i == channel)
-                    lastChOnOffs[i] = !lastChOnOffs[i];
-
                 if (lastChOnOffs.ContainsKey(i))
                 {
-                    if (lastChOnOffs[i].Equals(true))
+                    if ((i == channel || channel == -1) ? isOn : lastChOnOffs[i].Equals(true))
                         bitStr += "1";
                     else
                         bitStr += "0";

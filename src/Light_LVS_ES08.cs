@@ -35,23 +35,19 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// The result of SetLevelImpl is ignored, so this returns OK even when the send failed.
+        /// On resends the stored level and answers the result of that send.
         /// </summary>
         protected override eLightResult SetOnImpl(int channel)
         {
-            this.SetLevelImpl(LastChLevels[channel], channel);
-
-            return eLightResult.OK;
+            return this.SetLevelImpl(LastChLevels[channel], channel);
         }
 
         /// <summary>
-        /// The result of SetLevelImpl is ignored, so this returns OK even when the send failed.
+        /// Off sends level 0 and answers the result of that send.
         /// </summary>
         protected override eLightResult SetOffImpl(int channel)
         {
-            this.SetLevelImpl(0, channel);
-
-            return eLightResult.OK;
+            return this.SetLevelImpl(0, channel);
         }
 
         protected override eLightResult SetLevelImpl(int level, int channel)
@@ -100,7 +96,8 @@ namespace VisionLight
             try
             {
                 var msg = CreatePageSelectReqMsg(page);
-                this.SerialConn.Write(msg, msg.Length);
+                if (!this.SerialConn.Write(msg, msg.Length))
+                    return -1000000;
 
                 return 0;
             }
@@ -130,7 +127,8 @@ namespace VisionLight
             try
             {
                 var msg = CreateChannelSelectReqMsg(channel);
-                this.SerialConn.Write(msg, msg.Length);
+                if (!this.SerialConn.Write(msg, msg.Length))
+                    return -1000000;
 
                 return 0;
             }
@@ -160,7 +158,8 @@ namespace VisionLight
             try
             {
                 var msg = CreateSetLevelReqMsg(level);
-                this.SerialConn.Write(msg, msg.Length);
+                if (!this.SerialConn.Write(msg, msg.Length))
+                    return -1000000;
 
                 return 0;
             }

@@ -41,23 +41,19 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// The result of SetLevelImpl is ignored, so this returns OK even when the send failed.
+        /// On resends the stored level and answers the result of that send.
         /// </summary>
         protected override eLightResult SetOnImpl(int channel)
         {
-            this.SetLevelImpl(LastChLevels[channel], channel);
-
-            return eLightResult.OK;
+            return this.SetLevelImpl(LastChLevels[channel], channel);
         }
 
         /// <summary>
-        /// The result of SetLevelImpl is ignored, so this returns OK even when the send failed.
+        /// Off sends level 0 and answers the result of that send.
         /// </summary>
         protected override eLightResult SetOffImpl(int channel)
         {
-            this.SetLevelImpl(0, channel);
-
-            return eLightResult.OK;
+            return this.SetLevelImpl(0, channel);
         }
 
         protected override eLightResult SetLevelImpl(int level, int channel)
@@ -105,8 +101,9 @@ namespace VisionLight
             try
             {
                 var msg = CreatePageSelectReqMsg(page);
-                // Send does not wait for a reply, so 0 here only means no exception was thrown.
-                this.SocketConn.Send(msg);
+                // Send does not wait for a reply, so 0 here only means the frame went out.
+                if (this.SocketConn.Send(msg) != 0)
+                    return -1000000;
                 return 0;
             }
             catch (Exception ex)
@@ -135,7 +132,8 @@ namespace VisionLight
             try
             {
                 var msg = CreateChannelSelectReqMsg(channel);
-                this.SocketConn.Send(msg);
+                if (this.SocketConn.Send(msg) != 0)
+                    return -1000000;
                 return 0;
             }
             catch (Exception ex)
@@ -164,7 +162,8 @@ namespace VisionLight
             try
             {
                 var msg = CreateSetLevelReqMsg(level);
-                this.SocketConn.Send(msg);
+                if (this.SocketConn.Send(msg) != 0)
+                    return -1000000;
                 return 0;
             }
             catch (Exception ex)

@@ -41,13 +41,12 @@ namespace VisionLight
 
         #region public overridden method
         /// <summary>
-        /// On restores the remembered level through a brightness command. The channel must already
-        /// be a key in LastChLevels.
+        /// On restores the remembered level through a brightness command and answers its result.
+        /// The channel must already be a key in LastChLevels.
         /// </summary>
         protected override eLightResult SetOnImpl(int channel)
         {
-            SetLevelImpl(this.LastChLevels[channel], channel);
-            return eLightResult.OK;
+            return SetLevelImpl(this.LastChLevels[channel], channel);
         }
 
         /// <summary>
@@ -65,8 +64,7 @@ namespace VisionLight
             lock (LockThis)
             {
                 byte[] arrSendMsg = CreateSingleChannelOffReqMsg(channel);
-                // If the write reports failure, no reply is read and the method still falls
-                // through to OK.
+                // If the write reports failure, no reply is read and the result is NG.
                 if (SerialConn.Write(arrSendMsg))
                 {
                     byte[] arrReceiveMsg = new byte[1];
@@ -84,6 +82,10 @@ namespace VisionLight
                         LOG.E("NAK");
                         return eLightResult.NG;
                     }
+                }
+                else
+                {
+                    return eLightResult.NG;
                 }
             }
             return eLightResult.OK;
@@ -132,6 +134,10 @@ namespace VisionLight
                             LOG.E("NAK");
                             return eLightResult.NG;
                         }
+                    }
+                    else
+                    {
+                        return eLightResult.NG;
                     }
                 }
             }
@@ -248,6 +254,10 @@ namespace VisionLight
                         LOG.E("NAK");
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             return true;

@@ -19,8 +19,8 @@ namespace VisionLight
         {
             string msg = "";
 
-            // A channel of -1 or 0 means all channels. Channel 1 or 2 updates its own entry, and a
-            // value above 2 would fall outside the array.
+            // A channel of -1 or 0 means all channels and updates both entries. Channel 1 or 2
+            // updates its own entry, and a value above 2 would fall outside the array.
             if (channel != -1 && channel > 0)
             {
                 ChannelCom[channel - 1] = true;
@@ -29,6 +29,7 @@ namespace VisionLight
             }
             else
             {
+                System.Array.Fill(ChannelCom, true);
                 msg = $"{":"}{"1"}{"O"}{1}{1}{"\r"}{"\n"}";
             }
 
@@ -46,6 +47,7 @@ namespace VisionLight
             }
             else
             {
+                System.Array.Fill(ChannelCom, false);
                 msg = $"{":"}{"1"}{"O"}{0}{0}{"\r"}{"\n"}";
             }
 
@@ -57,9 +59,8 @@ namespace VisionLight
             string cmd = "";
             if (channel == -1)
             {
-                // Sends one frame covering both channels. The second value is three digits wide,
-                // not four.
-                cmd = $"{":"}{"1"}{1}{level:D4}{","}{level:D3}{"\r"}{"\n"}";
+                // Sends one frame covering both channels, each value four digits wide.
+                cmd = $"{":"}{"1"}{1}{level:D4}{","}{level:D4}{"\r"}{"\n"}";
             }
             else
             {

@@ -20,18 +20,17 @@ namespace VisionLight
         #region public overridden method
         /// <summary>
         /// On resends the last remembered level, and that level must already be cached for the
-        /// channel. Off writes 0, so the remembered level is kept.
+        /// channel. Off writes 0, so the remembered level is kept. Both answer the result of the
+        /// write.
         /// </summary>
         protected override eLightResult SetOnImpl(int channel)
         {
-            SetLevelImpl(this.LastChLevels[channel], channel);
-            return eLightResult.OK;
+            return SetLevelImpl(this.LastChLevels[channel], channel);
         }
 
         protected override eLightResult SetOffImpl(int channel)
         {
-            SetLevelImpl(0, channel);
-            return eLightResult.OK;
+            return SetLevelImpl(0, channel);
         }
 
         protected override eLightResult SetLevelImpl(int level, int channel)
@@ -41,7 +40,8 @@ namespace VisionLight
                 lock (LockThis)
                 {
                     ClearBuffer();
-                    SendData_StrToByte(level, channel);
+                    if (!SendData_StrToByte(level, channel))
+                        return eLightResult.NG;
 
                     return eLightResult.OK;
                 }
@@ -54,7 +54,7 @@ namespace VisionLight
             return eLightResult.NG;
         }
 
-        private void SendData_StrToByte(int level, int channel)
+        private bool SendData_StrToByte(int level, int channel)
         {
             try
             {
@@ -62,12 +62,13 @@ namespace VisionLight
                 // level. For example, group 1, channel 3 at level 50 gives STX "01WL03050" ETX.
                 string strSend = string.Format("{0}{1:d2}WL{2:d2}{3:d3}{4}", STX, GROUP, channel, level, ETX);
                 byte[] bSend = Encoding.UTF8.GetBytes(strSend);
-                SerialConn.Write(bSend, bSend.Length);
+                return SerialConn.Write(bSend, bSend.Length);
             }
             catch (Exception ex)
             {
                 LOG.FuncE(ex.Message);
             }
+            return false;
         }
 
         private void ClearBuffer()

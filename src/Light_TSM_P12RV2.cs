@@ -48,8 +48,8 @@ namespace VisionLight
         }
 
         /// <summary>
-        /// Returns 0 once the bytes are written, or RESULT_EXCEPTION if anything throws. No reply
-        /// is read, so OK only means the frame went out.
+        /// Returns 0 once the bytes are written, or RESULT_EXCEPTION if the write fails or anything
+        /// throws. No reply is read, so OK only means the frame went out.
         /// </summary>
         private int SendData_SetOn(int channel)
         {
@@ -58,7 +58,8 @@ namespace VisionLight
             try
             {
                 byte[] arrSendBytes = CreateSetOnReqMsg(channel);
-                SerialConn.Write(arrSendBytes, arrSendBytes.Length);
+                if (!SerialConn.Write(arrSendBytes, arrSendBytes.Length))
+                    return RESULT_EXCEPTION;
                 iReturn = 0;
             }
             catch (Exception ex)
@@ -110,7 +111,8 @@ namespace VisionLight
             try
             {
                 byte[] arrSendBytes = CreateSetOffReqMsg(channel);
-                SerialConn.Write(arrSendBytes, arrSendBytes.Length);
+                if (!SerialConn.Write(arrSendBytes, arrSendBytes.Length))
+                    return RESULT_EXCEPTION;
                 iReturn = 0;
             }
             catch (Exception ex)
@@ -190,7 +192,8 @@ namespace VisionLight
             try
             {
                 byte[] arrSendBytes = CreateSetLevelReqMsg(level, channel);
-                SerialConn.Write(arrSendBytes, arrSendBytes.Length);
+                if (!SerialConn.Write(arrSendBytes, arrSendBytes.Length))
+                    return RESULT_EXCEPTION;
 
                 iReturn = 0;
             }

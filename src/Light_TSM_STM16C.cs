@@ -25,18 +25,16 @@ namespace VisionLight
         /// </summary>
         protected override eLightResult SetOnImpl(int channel)
         {
-            SetLevelImpl(this.LastChLevels[channel], channel);
-            return eLightResult.OK;
+            return SetLevelImpl(this.LastChLevels[channel], channel);
         }
 
         /// <summary>
         /// Turning off writes level 0 and leaves the remembered level untouched, so a later on
-        /// restores it.
+        /// restores it. Both answer the result of the write.
         /// </summary>
         protected override eLightResult SetOffImpl(int channel)
         {
-            SetLevelImpl(0, channel);
-            return eLightResult.OK;
+            return SetLevelImpl(0, channel);
         }
 
         protected override eLightResult SetLevelImpl(int level, int channel)
@@ -46,7 +44,8 @@ namespace VisionLight
                 lock (LockThis)
                 {
                     ClearBuffer();
-                    SendData_StrToByte(level, channel);
+                    if (!SendData_StrToByte(level, channel))
+                        return eLightResult.NG;
 
                     return eLightResult.OK;
                 }
@@ -59,7 +58,7 @@ namespace VisionLight
             return eLightResult.NG;
         }
 
-        private void SendData_StrToByte(int level, int channel)
+        private bool SendData_StrToByte(int level, int channel)
         {
             try
             {
@@ -67,12 +66,13 @@ namespace VisionLight
                 // level. For example, channel 3 at level 50 on page 1 gives STX "WFT0310050" ETX.
                 string strSend = string.Format("{0}WFT{1:d2}{2:d1}{3:d4}{4}", STX, channel, PAGE, level, ETX);
                 byte[] bSend = Encoding.UTF8.GetBytes(strSend);
-                SerialConn.Write(bSend, bSend.Length);
+                return SerialConn.Write(bSend, bSend.Length);
             }
             catch (Exception ex)
             {
                 LOG.FuncE(ex.Message);
             }
+            return false;
         }
 
         private void ClearBuffer()

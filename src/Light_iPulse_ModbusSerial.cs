@@ -31,6 +31,8 @@ namespace VisionLight
             (int Result, short Value) = ReadWord(_SetLightMode);
             mr = Result;
             mode = Value;
+            if (mr != (int)eLightResult.OK)
+                return eLightResult.NG;
             // Each register access is followed by a 100 ms pause, so a level change takes about
             // 300 ms.
             Thread.Sleep(100);
@@ -58,8 +60,9 @@ namespace VisionLight
         {
             LOG.FuncI();
 
-            // Write failures are ignored here; the result is always OK.
-            WriteWord(_SetLightMode, 0);
+            // A failed write answers NG.
+            if (WriteWord(_SetLightMode, 0) != (int)eLightResult.OK)
+                return eLightResult.NG;
             Thread.Sleep(100);
 
             return eLightResult.OK;
@@ -69,8 +72,9 @@ namespace VisionLight
         {
             LOG.FuncI();
 
-            // Switching on selects strobe mode, not continuous mode.
-            WriteWord(_SetLightMode, 2);
+            // Switching on selects strobe mode, not continuous mode. A failed write answers NG.
+            if (WriteWord(_SetLightMode, 2) != (int)eLightResult.OK)
+                return eLightResult.NG;
             Thread.Sleep(100);
 
             return eLightResult.OK;

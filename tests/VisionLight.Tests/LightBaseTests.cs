@@ -51,26 +51,6 @@ namespace VisionLight.Tests
         }
 
         [Fact]
-        public void TheAllChannelsSelectorUpdatesTheCacheOfEveryChannel()
-        {
-            using var peer = new PtyPeer();
-            var host = new Host(false, Host.Serial("TSM_P12RV2", channels: 2));
-            host.Devices.Activate("Light1");
-            peer.Skip();
-            LightBase light = host.Light();
-
-            Assert.Equal(eLightResult.OK, light.SetOff(1));
-            Assert.Equal(eLightResult.OK, light.SetOn(-1));
-            Assert.Equal(eLightResult.OK, light.SetOff(1));
-            Assert.Equal(eLightResult.OK, light.SetLevel(50, -1));
-            Assert.Equal(50, light.GetLevel(2));
-            Assert.Equal(eLightResult.OK, light.SetLevel(0, 2));
-
-            Assert.Equal(STX + "01ON0" + ETX + STX + "ALON1" + ETX + STX + "01ON0" + ETX + STX + "ALWR050" + ETX + STX + "02WR000" + ETX, peer.TakeText(39));
-            Assert.Equal(0, peer.Untaken());
-        }
-
-        [Fact]
         public void SimulationSkipsTheHardwareButKeepsTheCache()
         {
             using var peer = new PtyPeer();

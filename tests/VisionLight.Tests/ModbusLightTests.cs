@@ -22,10 +22,10 @@ namespace VisionLight.Tests
             Assert.Equal(0, peer.Untaken());
             var light = (Light_iPulse_ModbusSerial)host.Light();
 
-            Assert.Equal(eLightResult.OK, light.SetOff(1));
-            Assert.Equal(0, _slave.Registers[0x300]);
             Assert.Equal(eLightResult.OK, light.SetOn(1));
             Assert.Equal(2, _slave.Registers[0x300]);
+            Assert.Equal(eLightResult.OK, light.SetOff(1));
+            Assert.Equal(0, _slave.Registers[0x300]);
             Assert.Equal(eLightResult.OK, light.SetLevel(100, 1));
             Assert.Equal(100, _slave.Registers[0x340]);
 

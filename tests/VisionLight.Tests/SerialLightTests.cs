@@ -67,6 +67,32 @@ namespace VisionLight.Tests
             Assert.False(light.SetLightValue(new List<int> { 10, 20, 30 }));
             Assert.False(light.SetLightValue(new List<int> { 10, 20, 30, 256 }));
             Assert.Equal(0, peer.Untaken());
+
+            peer.Dispose();
+            Assert.False(light.SetLightValue(new List<int> { 10, 20, 30, 40 }));
+        }
+
+        /// <summary>
+        /// The all-channels selector -1 sends one frame for both channels, and each channel's
+        /// cached state and level follow it.
+        /// </summary>
+        [Fact]
+        public void LVS_PT0205_AllChannelsCallsCarryBothChannelsAndUpdateEachChannel()
+        {
+            using var peer = AckingPeer();
+            var host = new Host(false, Host.Serial("LVS_PT0205", channels: 2));
+            host.Devices.Activate("Light1");
+            peer.Skip();
+            LightBase light = host.Light();
+
+            Assert.Equal(eLightResult.OK, light.SetOff(1));
+            Assert.Equal(eLightResult.OK, light.SetOn(-1));
+            Assert.Equal(eLightResult.OK, light.SetOff(2));
+            Assert.Equal(eLightResult.OK, light.SetOff(1));
+            Assert.Equal(eLightResult.OK, light.SetLevel(20, -1));
+            Assert.Equal(20, light.GetLevel(2));
+            Assert.Equal(eLightResult.OK, light.SetLevel(0, 2));
+            Assert.Equal(":1O01\r\n:1O11\r\n:1O10\r\n:1O00\r\n:110020,0020\r\n:120000\r\n", peer.TakeText(51));
         }
 
         /// <summary>
@@ -82,11 +108,34 @@ namespace VisionLight.Tests
             host.Devices.Activate("Light1");
             LightBase light = host.Light();
             Assert.Equal(eLightResult.OK, light.SetLevel(75, 1));
+            Assert.Equal(eLightResult.OK, light.SetOff(1));
 
             peer.Reply = reply == null ? null : pending => Peer.LineReply(pending, reply.Value);
 
             Assert.Equal(eLightResult.NG, light.SetLevel(80, 1));
             Assert.Equal(75, light.GetLevel(1));
+            Assert.Equal(eLightResult.NG, light.SetOn(1));
+            Assert.False(light.GetOnOff(1));
+        }
+
+        /// <summary>
+        /// The peer's end of the line is gone, so every write fails.
+        /// </summary>
+        [Theory]
+        [InlineData("LVS_PN")]
+        [InlineData("LVS_ES08")]
+        public void AWriteErrorIsNgAndLeavesTheCache(string model)
+        {
+            var peer = AckingPeer();
+            var host = new Host(false, Host.Serial(model));
+            host.Devices.Activate("Light1");
+            LightBase light = host.Light();
+            peer.Dispose();
+
+            Assert.Equal(eLightResult.NG, light.SetLevel(80, 1));
+            Assert.Equal(eLightResult.NG, light.SetOff(1));
+            Assert.Equal(0, light.GetLevel(1));
+            Assert.True(light.GetOnOff(1));
         }
     }
 }

@@ -52,7 +52,7 @@ namespace VisionLight.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void LVS_EN04_SOCKET_ANakOrNoReplyIsNgAndLeavesTheLevel(bool nak)
+        public void LVS_EN04_SOCKET_ANakOrNoReplyIsNgAndLeavesTheLevelAndTheState(bool nak)
         {
             using var peer = FramePeer();
             var host = new Host(false, Host.Socket("LVS_EN04_SOCKET", peer.Port, 2));
@@ -64,6 +64,21 @@ namespace VisionLight.Tests
 
             Assert.Equal(eLightResult.NG, light.SetLevel(60, 1));
             Assert.Equal(50, light.GetLevel(1));
+            Assert.Equal(eLightResult.NG, light.SetOff(1));
+            Assert.True(light.GetOnOff(1));
+        }
+
+        [Fact]
+        public void LVS_ES08_SOCKET_ASendErrorIsNgAndLeavesTheState()
+        {
+            var peer = FramePeer();
+            var host = new Host(false, Host.Socket("LVS_ES08_SOCKET", peer.Port, 1));
+            host.Devices.Activate("Light1");
+            LightBase light = host.Light();
+            peer.Dispose();
+
+            Assert.Equal(eLightResult.NG, light.SetOff(1));
+            Assert.True(light.GetOnOff(1));
         }
 
         [Fact]
