@@ -75,6 +75,7 @@ namespace VisionLight.Tests
             var host = new Host(false, Host.Socket("LVS_ES08_SOCKET", peer.Port, 1));
             host.Devices.Activate("Light1");
             LightBase light = host.Light();
+            peer.Take(19); // activation's three frames: the peer holds its line, so Dispose closes it
             peer.Dispose();
 
             Assert.Equal(eLightResult.NG, light.SetOff(1));
