@@ -65,9 +65,9 @@ namespace VisionLight
             try
             {
                 var msg = CreateChannelSelectReqMsg(channel);
-                this.SocketConn.SendAndRecieve(msg, out byte[] reponse);
+                this.SocketConn.SendAndRecieve(msg, out byte[] response);
 
-                if (this.IsRecevieDataACK(reponse))
+                if (this.IsReceiveDataACK(response))
                 {
                     return 0;
                 }
@@ -101,7 +101,7 @@ namespace VisionLight
                 var msg = CreateSetLevelReqMsg(level);
                 this.SocketConn.SendAndRecieve(msg, out byte[] response);
 
-                if (this.IsRecevieDataACK(response))
+                if (this.IsReceiveDataACK(response))
                 {
                     return 0;
                 }
@@ -171,9 +171,9 @@ namespace VisionLight
             {
                 var data = ConvertChOnOffs(channel, isOn, this.LastChOnOffs);
                 var msg = CreateSetOnOffReqMsg(data);
-                this.SocketConn.SendAndRecieve(msg, out byte[] reponse);
+                this.SocketConn.SendAndRecieve(msg, out byte[] response);
 
-                if (this.IsRecevieDataACK(reponse))
+                if (this.IsReceiveDataACK(response))
                 {
                     return 0;
                 }
@@ -227,23 +227,23 @@ namespace VisionLight
         /// Anything other than a null reply, an empty reply, or a first byte of NAK (0x15) counts
         /// as acknowledged.
         /// </summary>
-        private bool IsRecevieDataACK(byte[] receiveData)
+        private bool IsReceiveDataACK(byte[] receiveData)
         {
             if (receiveData == null)
             {
-                LOG.FuncE("ReceiveData is null.", "IsRecevieDataACK");
+                LOG.FuncE("ReceiveData is null.", "IsReceiveDataACK");
                 return false;
             }
 
             if (receiveData.Length == 0)
             {
-                LOG.FuncE("ReceiveData Length Zero.", "IsRecevieDataACK");
+                LOG.FuncE("ReceiveData Length Zero.", "IsReceiveDataACK");
                 return false;
             }
 
             if (receiveData[0] == 0x15)
             {
-                LOG.FuncE("ReceiveData NAK Error.", "IsRecevieDataACK");
+                LOG.FuncE("ReceiveData NAK Error.", "IsReceiveDataACK");
                 return false;
             }
             return true;
