@@ -160,7 +160,7 @@ namespace VisionLight
             return _ModbusConn.WriteDoubleWord((ushort)address, value);
         }
 
-        public int WriteReal(int address, float word)
+        public int WriteReal(int address, float value)
         {
             if (IsActivated == false)
             {
@@ -170,7 +170,7 @@ namespace VisionLight
             if (this.IsSimul)
                 return (int)eLightResult.OK;
 
-            return _ModbusConn.WriteReal((ushort)address, word);
+            return _ModbusConn.WriteReal((ushort)address, value);
         }
 
         /// <summary>

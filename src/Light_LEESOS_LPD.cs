@@ -27,7 +27,7 @@ namespace VisionLight
         /// <summary>
         /// The on/off frame is command, channel, 'O', state, CR, LF, which is six bytes.
         /// </summary>
-        public const byte LENGTH_SINGLE_CHANNEL_OFF_REQUEST_MSG = 6;
+        public const byte LENGTH_SINGLE_CHANNEL_ON_OFF_REQUEST_MSG = 6;
         /// <summary>
         /// The brightness frame is command, channel, two hex digits, CR, LF, which is also six
         /// bytes.
@@ -52,7 +52,7 @@ namespace VisionLight
         /// Checks the channel against the configured range before anything is sent. An out-of-range
         /// channel returns NG and writes nothing to the port.
         /// </summary>
-        private eLightResult LightOnOff(int channel, bool isOnOff)
+        private eLightResult LightOnOff(int channel, bool isOn)
         {
             if (!IsValidChannel(channel))
             {
@@ -64,7 +64,7 @@ namespace VisionLight
             // port.
             lock (LockThis)
             {
-                byte[] msg = CreateSingleChannelOnOffReqMsg(channel, isOnOff);
+                byte[] msg = CreateSingleChannelOnOffReqMsg(channel, isOn);
 
                 if (!SerialConn.Write(msg, 0))
                 {
@@ -78,13 +78,13 @@ namespace VisionLight
         /// Builds a frame such as channel 3 on giving "H3ON\r\n", or channel 3 off giving
         /// "H3OF\r\n".
         /// </summary>
-        private static byte[] CreateSingleChannelOnOffReqMsg(int iChannel, bool isOnOff)
+        private static byte[] CreateSingleChannelOnOffReqMsg(int iChannel, bool isOn)
         {
-            byte[] msg = new byte[LENGTH_SINGLE_CHANNEL_OFF_REQUEST_MSG];
+            byte[] msg = new byte[LENGTH_SINGLE_CHANNEL_ON_OFF_REQUEST_MSG];
             msg[0] = CMD_SINGLE_CHANNEL_ON_OFF;     // Byte 0 : 명령(H : Channel On/Off)
             msg[1] = ConvertChannelIntToByte(iChannel);              // Byte 1 : 채널
             msg[2] = BYTE_O;                        // Byte 2 : O
-            msg[3] = isOnOff ? BYTE_N : BYTE_F;     // Byte 3 : Off(N:ON, F:OFF)
+            msg[3] = isOn ? BYTE_N : BYTE_F;        // Byte 3 : On/Off(N:ON, F:OFF)
             // CR and LF are indexed from the end so the terminator stays last if the frame length
             // changes.
             msg[msg.Length - 2] = BYTE_CR;

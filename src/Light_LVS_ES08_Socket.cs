@@ -8,7 +8,7 @@ namespace VisionLight
     /// </summary>
     public class Light_LVS_ES08_Socket : LightBase_Socket
     {
-        #region Region
+        #region Protocol
 
         internal const byte CMD_START_CODE = 0x01;
 

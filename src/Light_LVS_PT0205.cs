@@ -8,7 +8,7 @@ namespace VisionLight
         /// Holds the last requested on state of channels 1 and 2. Both states are sent in every
         /// on/off frame, so changing one channel keeps the other as it was.
         /// </summary>
-        private bool[] ChannelCom = new bool[2];
+        private bool[] ChannelOnOffs = new bool[2];
 
         public Light_LVS_PT0205(string deviceId) : base(deviceId)
         {
@@ -23,13 +23,13 @@ namespace VisionLight
             // updates its own entry, and a value above 2 would fall outside the array.
             if (channel != -1 && channel > 0)
             {
-                ChannelCom[channel - 1] = true;
+                ChannelOnOffs[channel - 1] = true;
                 // Example: channel 2 on while channel 1 is off gives ":1O01\r\n".
-                msg = $"{":"}{"1"}{"O"}{(ChannelCom[0] ? 1 : 0):D1}{(ChannelCom[1] ? 1 : 0):D1}{"\r"}{"\n"}";
+                msg = $"{":"}{"1"}{"O"}{(ChannelOnOffs[0] ? 1 : 0):D1}{(ChannelOnOffs[1] ? 1 : 0):D1}{"\r"}{"\n"}";
             }
             else
             {
-                System.Array.Fill(ChannelCom, true);
+                System.Array.Fill(ChannelOnOffs, true);
                 msg = $"{":"}{"1"}{"O"}{1}{1}{"\r"}{"\n"}";
             }
 
@@ -42,12 +42,12 @@ namespace VisionLight
 
             if (channel != -1 && channel > 0)
             {
-                ChannelCom[channel - 1] = false;
-                msg = $"{":"}{"1"}{"O"}{(ChannelCom[0] ? 1 : 0):D1}{(ChannelCom[1] ? 1 : 0):D1}{"\r"}{"\n"}";
+                ChannelOnOffs[channel - 1] = false;
+                msg = $"{":"}{"1"}{"O"}{(ChannelOnOffs[0] ? 1 : 0):D1}{(ChannelOnOffs[1] ? 1 : 0):D1}{"\r"}{"\n"}";
             }
             else
             {
-                System.Array.Fill(ChannelCom, false);
+                System.Array.Fill(ChannelOnOffs, false);
                 msg = $"{":"}{"1"}{"O"}{0}{0}{"\r"}{"\n"}";
             }
 
@@ -76,9 +76,9 @@ namespace VisionLight
         /// </summary>
         protected override int DoDeactivate()
         {
-            for (int i = 0; i < this.ChannelCom.Length; i++)
+            for (int i = 0; i < this.ChannelOnOffs.Length; i++)
             {
-                this.ChannelCom[i] = false;
+                this.ChannelOnOffs[i] = false;
             }
 
             return base.DoDeactivate();

@@ -13,8 +13,8 @@ namespace VisionLight
         private const int _SetLightMode = 0x300;
         private const int _SetDuration = 0x310;
         private const int _SetPeriod = 0x312;
-        private const int _SetContinuousBrigtness = 0x330;
-        private const int _SetPulseBrigtness = 0x340;
+        private const int _SetContinuousBrightness = 0x330;
+        private const int _SetPulseBrightness = 0x340;
 
         public Light_iPulse_ModbusSerial(string deviceId) : base(deviceId)
         {
@@ -40,13 +40,13 @@ namespace VisionLight
             // Mode 1 is continuous, 2 is strobe and 0 is off, as used by ModeChange.
             if (mode == 1)
             {
-                mr = WriteWord(_SetContinuousBrigtness, (short)level);
+                mr = WriteWord(_SetContinuousBrightness, (short)level);
                 if (mr != (int)eLightResult.OK)
                     return eLightResult.NG;
             }
             else
             {
-                mr = WriteWord(_SetPulseBrigtness, (short)level);
+                mr = WriteWord(_SetPulseBrightness, (short)level);
                 if (mr != (int)eLightResult.OK)
                     return eLightResult.NG;
             }
