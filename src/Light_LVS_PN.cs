@@ -67,7 +67,7 @@ namespace VisionLight
                 // If the write reports failure, no reply is read and the result is NG.
                 if (SerialConn.Write(arrSendMsg))
                 {
-                    byte[] arrReceiveMsg = new byte[1];
+                    byte[] arrReceiveMsg = new byte[LENGTH_RESPONSE_MSG];
                     // Exactly one byte is read. Zero or fewer bytes read is treated as a read
                     // error before the ACK check.
                     if (SerialConn.Read(arrReceiveMsg) <= 0)
@@ -121,7 +121,7 @@ namespace VisionLight
                     byte[] arrSendMsg = CreateSingleChannelBrightnessReqMsg(channel, level);
                     if (SerialConn.Write(arrSendMsg))
                     {
-                        byte[] arrReceiveMsg = new byte[1];
+                        byte[] arrReceiveMsg = new byte[LENGTH_RESPONSE_MSG];
                         if (SerialConn.Read(arrReceiveMsg) <= 0)
                         {
                             LOG.E("ReadError");
@@ -241,7 +241,7 @@ namespace VisionLight
                 byte[] arrSendMsg = CreateAllChannelBrightnessReqMsg(values);
                 if (SerialConn.Write(arrSendMsg))
                 {
-                    byte[] arrReceiveMsg = new byte[1];
+                    byte[] arrReceiveMsg = new byte[LENGTH_RESPONSE_MSG];
                     if (SerialConn.Read(arrReceiveMsg) <= 0)
                     {
                         LOG.E("ReadError");

@@ -49,7 +49,7 @@ namespace VisionLight
         internal override byte[] CreateSetLevelReqMsg(int level, int channel)
         {
             string cmd = "";
-            if (channel != (-1))
+            if (channel != -1)
             {
                 cmd = $"{":"}{"1"}{channel:D1}{level:D4}{"\r"}{"\n"}";
             }

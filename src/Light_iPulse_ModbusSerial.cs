@@ -25,12 +25,7 @@ namespace VisionLight
         {
             LOG.FuncI();
 
-            int mr = 0;
-            int mode = 0;
-
-            (int Result, short Value) = ReadWord(_SetLightMode);
-            mr = Result;
-            mode = Value;
+            (int mr, int mode) = ReadWord(_SetLightMode);
             if (mr != (int)eLightResult.OK)
                 return eLightResult.NG;
             // Each register access is followed by a 100 ms pause, so a level change takes about
@@ -82,12 +77,7 @@ namespace VisionLight
 
         public eLightResult ModeChange(eLIGHT_MODE mode)
         {
-            int ret = 0;
-            int read = 0;
-
-            (int Result, short Value) = ReadWord(_SetLightMode);
-            read = Value;
-            ret = Result;
+            (int ret, int read) = ReadWord(_SetLightMode);
             Thread.Sleep(100);
 
             if (mode == eLIGHT_MODE.Continous)
@@ -125,16 +115,11 @@ namespace VisionLight
 
         public eLightResult SetDuration(double duration)
         {
-            int ret = 0;
-            int read = 0;
-
-            (int Result, short Value) = ReadWord(_SetLightMode);
-            read = Value;
-            ret = Result;
+            ReadWord(_SetLightMode);
             Thread.Sleep(100);
 
             // The duration is narrowed to float, so precision beyond float is lost.
-            ret = WriteReal(_SetDuration, (float)duration);
+            int ret = WriteReal(_SetDuration, (float)duration);
             if (ret != (int)eLightResult.OK)
                 return eLightResult.NG;
             Thread.Sleep(100);
